@@ -1,0 +1,138 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Collections.Generic;
+
+namespace GatewayDataBase {
+
+  public class FileInfoDecorator : IGateWayByteStream {
+
+    public readonly uint Id;
+    public readonly GateWayFileTypes Type;
+    public ushort EntryOffset = 0;
+    public readonly DirectoryInfoDecorator Parent;
+    public readonly FileInfo DecoratedFileInfo;
+
+    public FileInfoDecorator(uint Id, DirectoryInfoDecorator Parent, FileInfo DecoratedFileInfo, GateWayFileTypes Type) {
+      this.Id = Id;
+      this.Parent = Parent;
+      this.DecoratedFileInfo = DecoratedFileInfo;
+      this.Type = Type;
+      if (IsPlaylist)
+        Parent.Playlists.Add(this);
+      else
+        Parent.Files.Add(this);
+    }
+
+    public bool IsPlayable {
+      get { return
+        Type == GateWayFileTypes.AAC ||
+        Type == GateWayFileTypes.MPEG2 ||
+        Type == GateWayFileTypes.MPEG3 ||
+        Type == GateWayFileTypes.MPEG4 ||
+        Type == GateWayFileTypes.OGG ||
+        Type == GateWayFileTypes.WAW ||
+        Type == GateWayFileTypes.INFOFILE;
+      }
+    }
+
+    public bool IsPlaylist {
+      get { return Type == GateWayFileTypes.PLAYLIST; }
+    }
+
+    public bool IsValidPlaylist {
+
+      get {
+
+        if (IsPlaylist == false)
+          return false;
+        
+        bool valid = true;
+        int index = 0;
+
+        TextReader sr = null;
+
+        try {
+
+          sr = new StreamReader(DecoratedFileInfo.FullName);
+          string ext = DecoratedFileInfo.Extension.Substring(DecoratedFileInfo.Extension.LastIndexOf('.') + 1).ToLower();
+          string filenane = null;
+
+          do {
+            filenane = sr.ReadLine();
+            if (string.IsNullOrEmpty(filenane) == false) {
+
+              filenane = filenane.Trim();
+              if (string.IsNullOrEmpty(filenane) == false) {
+               
+                // Format m3u
+                if (ext == "m3u") {
+                  if (filenane[0] == '#')
+                    continue;
+                }
+
+                // Format pls
+                else if (ext == "pls") {
+                  if (filenane.StartsWith("File", StringComparison.OrdinalIgnoreCase) && filenane.IndexOf('=') > 0) {
+                    filenane = filenane
+                      .Substring(filenane.IndexOf('=') + 1)
+                      .TrimStart();
+                  }
+                  else
+                    continue;
+                }
+
+                // Check filename
+                if (filenane[1] == ':') {
+                  if (File.Exists(filenane) == false) {
+                    valid = false;
+                    break;
+                  }
+                  ++index;
+                }
+                else {
+                  if (File.Exists(Path.Combine(DecoratedFileInfo.DirectoryName, filenane)) == false) {
+                    valid = false;
+                    break;
+                  }
+                  ++index;
+                }
+              }
+            }
+          } while (filenane != null);
+        }
+        catch {
+          valid = false;
+        }
+        finally {
+          if (sr != null)
+            sr.Close();
+        }
+
+        valid = valid && index > 0;
+        return valid;
+      }
+    }
+
+    public List<byte> ToGateWayByteStream() {
+      List<byte> entryEnum = new List<byte>();
+      entryEnum.AddRange(BitConverter.GetBytes(Id));
+      entryEnum.AddRange(BitConverter.GetBytes(Parent.Id));
+      entryEnum.AddRange(BitConverter.GetBytes((uint)0));
+      entryEnum.AddRange(BitConverter.GetBytes(EntryOffset));
+      if (Type == GateWayFileTypes.PLAYLIST) {
+        entryEnum.AddRange(BitConverter.GetBytes((ushort)0));
+        entryEnum.AddRange(BitConverter.GetBytes((uint)0));
+      }
+      else {
+        entryEnum.AddRange(BitConverter.GetBytes((ushort)Type));
+        entryEnum.AddRange(BitConverter.GetBytes((ushort)0));
+        entryEnum.AddRange(BitConverter.GetBytes((ushort)0));
+      }
+      entryEnum.AddRange(BitConverter.GetBytes((uint)0));
+      entryEnum.AddRange(Encoding.GetEncoding(28591).GetBytes(DecoratedFileInfo.Name));
+      entryEnum.Add((byte)0);
+      return entryEnum;
+    }
+  }
+}
