@@ -177,8 +177,12 @@ namespace GatewayDataBase {
 
     public void Write() {
       Open();
-      WriteContent();
-      Close();
+      try {
+        WriteContent();
+      }
+      finally {
+        Close();
+      }
     }
   }
 }

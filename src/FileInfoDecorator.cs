@@ -83,7 +83,7 @@ namespace GatewayDataBase {
                 }
 
                 // Check filename
-                if (filenane[1] == ':') {
+                if (filenane.Length > 1 && filenane[1] == ':') {
                   if (File.Exists(filenane) == false) {
                     valid = false;
                     break;
