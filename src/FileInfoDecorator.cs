@@ -56,26 +56,26 @@ namespace GatewayDataBase {
 
           sr = new StreamReader(DecoratedFileInfo.FullName);
           string ext = DecoratedFileInfo.Extension.Substring(DecoratedFileInfo.Extension.LastIndexOf('.') + 1).ToLower();
-          string filenane = null;
+          string filename = null;
 
           do {
-            filenane = sr.ReadLine();
-            if (string.IsNullOrEmpty(filenane) == false) {
+            filename = sr.ReadLine();
+            if (string.IsNullOrEmpty(filename) == false) {
 
-              filenane = filenane.Trim();
-              if (string.IsNullOrEmpty(filenane) == false) {
+              filename = filename.Trim();
+              if (string.IsNullOrEmpty(filename) == false) {
                
                 // Format m3u
                 if (ext == "m3u") {
-                  if (filenane[0] == '#')
+                  if (filename[0] == '#')
                     continue;
                 }
 
                 // Format pls
                 else if (ext == "pls") {
-                  if (filenane.StartsWith("File", StringComparison.OrdinalIgnoreCase) && filenane.IndexOf('=') > 0) {
-                    filenane = filenane
-                      .Substring(filenane.IndexOf('=') + 1)
+                  if (filename.StartsWith("File", StringComparison.OrdinalIgnoreCase) && filename.IndexOf('=') > 0) {
+                    filename = filename
+                      .Substring(filename.IndexOf('=') + 1)
                       .TrimStart();
                   }
                   else
@@ -83,15 +83,15 @@ namespace GatewayDataBase {
                 }
 
                 // Check filename
-                if (filenane.Length > 1 && filenane[1] == ':') {
-                  if (File.Exists(filenane) == false) {
+                if (filename.Length > 1 && filename[1] == ':') {
+                  if (File.Exists(filename) == false) {
                     valid = false;
                     break;
                   }
                   ++index;
                 }
                 else {
-                  if (File.Exists(Path.Combine(DecoratedFileInfo.DirectoryName, filenane)) == false) {
+                  if (File.Exists(Path.Combine(DecoratedFileInfo.DirectoryName, filename)) == false) {
                     valid = false;
                     break;
                   }
@@ -99,7 +99,7 @@ namespace GatewayDataBase {
                 }
               }
             }
-          } while (filenane != null);
+          } while (filename != null);
         }
         catch {
           valid = false;
