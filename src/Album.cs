@@ -30,7 +30,7 @@ namespace GatewayDataBase {
       List<byte> entryEnum = new List<byte>();
       entryEnum.AddRange(BitConverter.GetBytes(Id));
       entryEnum.AddRange(Encoding.GetEncoding(28591).GetBytes(this.AlbumKey.Album));
-      entryEnum.Add((byte)0);
+      entryEnum.Add(0);
       return entryEnum;
     }
   }

@@ -13,7 +13,7 @@ namespace GatewayDataBase {
     }
 
     public bool Equals(AlbumKey x, AlbumKey y) {
-      return x.Album == y.Album && (object)x.Artists == (object)y.Artists;
+      return x.Album == y.Album && x.Artists == y.Artists;
     }
 
     public override bool Equals(object obj) {

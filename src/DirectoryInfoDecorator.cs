@@ -83,14 +83,14 @@ namespace GatewayDataBase {
       entryEnum.AddRange(BitConverter.GetBytes(this.Id));
       entryEnum.AddRange(BitConverter.GetBytes(this.Parent == null ? uint.MaxValue : this.Parent.Id));
       entryEnum.AddRange(BitConverter.GetBytes((int)0));
-      entryEnum.AddRange(BitConverter.GetBytes((uint)this.Cluster));
+      entryEnum.AddRange(BitConverter.GetBytes(this.Cluster));
       entryEnum.AddRange(BitConverter.GetBytes((ushort)0));
       entryEnum.AddRange(BitConverter.GetBytes((ushort)0));
       entryEnum.AddRange(BitConverter.GetBytes(this.Files.Count));
       entryEnum.AddRange(BitConverter.GetBytes((int)0));
       if (Parent != null)
         entryEnum.AddRange(Encoding.GetEncoding(28591).GetBytes(this.Parent == null ? "" : this.DecoratedDirectoryInfo.Name));
-      entryEnum.Add((byte)0);
+      entryEnum.Add(0);
       return entryEnum;
     }
   }

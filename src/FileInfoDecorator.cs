@@ -131,7 +131,7 @@ namespace GatewayDataBase {
       }
       entryEnum.AddRange(BitConverter.GetBytes((uint)0));
       entryEnum.AddRange(Encoding.GetEncoding(28591).GetBytes(DecoratedFileInfo.Name));
-      entryEnum.Add((byte)0);
+      entryEnum.Add(0);
       return entryEnum;
     }
   }

@@ -146,7 +146,7 @@ namespace GatewayDataBase {
         if (terminate) return;
         if (i % 7 == 0)
           ReportProgress((i * 100) / dirs.Count, "Filling FAT cluster info ... (dirs: " + i + " / " + dirs.Count + ")");
-        dirs[i].Cluster = (uint)fip.GetClusterInfo(dirs[i].DecoratedDirectoryInfo);
+        dirs[i].Cluster = fip.GetClusterInfo(dirs[i].DecoratedDirectoryInfo);
       }
 
       List<FileInfoDecorator> files = db.Files;

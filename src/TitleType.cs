@@ -24,7 +24,7 @@ namespace GatewayDataBase {
       List<byte> entryEnum = new List<byte>();
       entryEnum.AddRange(BitConverter.GetBytes(this.Id));
       entryEnum.AddRange(Encoding.GetEncoding(28591).GetBytes(this.Title));
-      entryEnum.Add((byte)0);
+      entryEnum.Add(0);
       return entryEnum;
     }
   }
