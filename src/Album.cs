@@ -29,7 +29,7 @@ namespace GatewayDataBase {
     public List<byte> ToGateWayByteStream() {
       List<byte> entryEnum = new List<byte>();
       entryEnum.AddRange(BitConverter.GetBytes(Id));
-      entryEnum.AddRange(Encoding.GetEncoding(28591).GetBytes(this.AlbumKey.Album));
+      entryEnum.AddRange(Encoding.Latin1.GetBytes(this.AlbumKey.Album));
       entryEnum.Add(0);
       return entryEnum;
     }

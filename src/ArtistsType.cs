@@ -93,9 +93,9 @@ namespace GatewayDataBase
             List<byte> Buffer = new List<byte>();
 
             Buffer.AddRange(BitConverter.GetBytes(Id));
-            // Code page 28591 is Latin-1; characters outside it cannot be represented. The
-            // trailing zero terminates the string.
-            Buffer.AddRange(Encoding.GetEncoding(28591).GetBytes(this.ArtistsString));
+            // Characters outside Latin-1 cannot be represented. The trailing zero terminates the
+            // string.
+            Buffer.AddRange(Encoding.Latin1.GetBytes(this.ArtistsString));
             Buffer.Add(0);
 
             return Buffer;

@@ -89,7 +89,7 @@ namespace GatewayDataBase {
       entryEnum.AddRange(BitConverter.GetBytes(this.Files.Count));
       entryEnum.AddRange(BitConverter.GetBytes((int)0));
       if (Parent != null)
-        entryEnum.AddRange(Encoding.GetEncoding(28591).GetBytes(this.Parent == null ? "" : this.DecoratedDirectoryInfo.Name));
+        entryEnum.AddRange(Encoding.Latin1.GetBytes(this.Parent == null ? "" : this.DecoratedDirectoryInfo.Name));
       entryEnum.Add(0);
       return entryEnum;
     }

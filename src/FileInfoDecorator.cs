@@ -130,7 +130,7 @@ namespace GatewayDataBase {
         entryEnum.AddRange(BitConverter.GetBytes((ushort)0));
       }
       entryEnum.AddRange(BitConverter.GetBytes((uint)0));
-      entryEnum.AddRange(Encoding.GetEncoding(28591).GetBytes(DecoratedFileInfo.Name));
+      entryEnum.AddRange(Encoding.Latin1.GetBytes(DecoratedFileInfo.Name));
       entryEnum.Add(0);
       return entryEnum;
     }

@@ -23,7 +23,7 @@ namespace GatewayDataBase {
     public List<byte> ToGateWayByteStream() {
       List<byte> entryEnum = new List<byte>();
       entryEnum.AddRange(BitConverter.GetBytes(this.Id));
-      entryEnum.AddRange(Encoding.GetEncoding(28591).GetBytes(this.Title));
+      entryEnum.AddRange(Encoding.Latin1.GetBytes(this.Title));
       entryEnum.Add(0);
       return entryEnum;
     }

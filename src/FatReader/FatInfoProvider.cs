@@ -86,8 +86,8 @@ namespace FatReader {
           longName = (entries[i] & 0x40) != 0 ? part : part + longName;
         }
         else {
-          string shortName = Encoding.GetEncoding(28591).GetString(entries, i, 8).TrimEnd();
-          string extension = Encoding.GetEncoding(28591).GetString(entries, i + 8, 3).TrimEnd();
+          string shortName = Encoding.Latin1.GetString(entries, i, 8).TrimEnd();
+          string extension = Encoding.Latin1.GetString(entries, i + 8, 3).TrimEnd();
           if (extension.Length > 0)
             shortName += "." + extension;
           if ((attributes & 0x08) == 0 && (string.Equals(name, longName, StringComparison.OrdinalIgnoreCase) || string.Equals(name, shortName, StringComparison.OrdinalIgnoreCase)))
